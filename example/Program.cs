@@ -3,6 +3,8 @@
  */
 using System;
 using System.IO;
+using System.Linq;
+using HarmonyLib;
 
 public static class Program
 {
@@ -15,6 +17,7 @@ public static class Program
         foreach (string line in Host.DescribePatches())
             Console.WriteLine("  " + line);
 
+        UnityEngine.Random.InitState(7);
         Facility facility = Host.BuildFacility();
         Host.StartStage(facility);
 
@@ -27,7 +30,36 @@ public static class Program
         Console.WriteLine("[Risk] 100001, observed, keeps its own risk:");
         Console.WriteLine(new RiskDisplays(facility.ordinary));
 
+        RunToMeltdown(facility);
+
         string[] errorFiles = Host.ErrorFiles();
         Console.WriteLine("[Loading] error files under BaseMods: " + (errorFiles.Length == 0 ? "none" : string.Join(", ", errorFiles)));
+    }
+
+    // Runs the stage until the first meltdown, with one outside gauge call on the way.
+    private static void RunToMeltdown(Facility facility)
+    {
+        CreatureOverloadManager overload = CreatureOverloadManager.instance;
+        EnergyModel.instance.AddEnergy(100f);
+        Console.WriteLine($"[Gauge] energy {EnergyModel.instance.GetEnergy()} at stage start; a meltdown every {overload.qliphothOverloadMax} steps");
+        int steps = 0;
+        float time = 0f, lastStep = 0f;
+        while (overload.qliphothOverloadLevel == 1)
+        {
+            Host.FixedUpdate(facility);
+            time += Host.FixedDeltaTime;
+            if (overload.qliphothOverloadGauge == steps || overload.qliphothOverloadLevel > 1) continue;
+            steps = overload.qliphothOverloadGauge;
+            Console.WriteLine($"[Gauge] step {steps} at {time:F1} s ({time - lastStep:F1} s after the last); game's gauge {steps}");
+            lastStep = time;
+            if (steps != 2) continue;
+            overload.AddOverloadGague();
+            Console.WriteLine($"[Gauge] an outside AddOverloadGague() call: game's gauge stays {overload.qliphothOverloadGauge}; the next six steps come sooner");
+        }
+        Traverse sky = Traverse.Create(facility.skyScript);
+        Console.WriteLine($"[Meltdown] at {time:F1} s ({time - lastStep:F1} s after the last step): level {overload.qliphothOverloadLevel}, ImaginarySky lv {sky.Field("lv").GetValue<int>()}, sprite index {sky.Field("spriteType").GetValue<int>()}, game's gauge {overload.qliphothOverloadGauge}");
+        foreach (CreatureModel creature in CreatureManager.instance.GetCreatureList())
+            Console.WriteLine($"[Meltdown]   {creature.metadataId} ({creature.metaInfo.creatureKitType}): " + (creature.isOverloaded ? $"overloaded, {creature.overloadType}" : "not overloaded") + (creature.Unit.room.binahOverloadUI != null ? ", Binah alarm" : ""));
+        Console.WriteLine($"[Energy] energy 100 -> {EnergyModel.instance.GetEnergy()} after {time:F1} s of drains; 106236's PE boxes: {facility.sky.observeInfo.cubeNum}");
     }
 }

@@ -473,9 +473,7 @@ namespace SyreVik
                     {
                         foreach (CodeInstruction i in fndt)
                         {
-                            if (CheckLoadNumber(i, 100024))
-                                i.operand = 106236;
-                            yield return i;
+                            yield return CheckLoadNumber(i, 100024) ? new CodeInstruction(i.opcode, 106236) : i;
                         }
                     }
                 }

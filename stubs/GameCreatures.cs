@@ -5,6 +5,7 @@
  */
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -98,6 +99,9 @@ public class CreatureModel
         script.OnFixedUpdate(this);
     }
 
+    // Never inlined: the mod patches it after patching a method that calls it, and an inlined copy
+    // would keep the unpatched body.
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ActivateOverload(int level, float iOverloadTime, OverloadType overloadType)
     {
         isOverloaded = true;
@@ -155,7 +159,10 @@ public class CreatureOverloadManager
             ActivateOverload();
     }
 
-    // A meltdown: the level rises and as many creatures as the level are overloaded.
+    // A meltdown: the level rises and as many creatures as the level are overloaded. Never inlined:
+    // the mod patches it after patching a method that calls it, and an inlined copy would keep the
+    // unpatched body.
+    [MethodImpl(MethodImplOptions.NoInlining)]
     private void ActivateOverload()
     {
         qliphothOverloadLevel++;
@@ -309,6 +316,9 @@ public class IsolateRoom : MonoBehaviour
         RiskLevelImage.sprite = TargetUnit.model.metaInfo.riskSprite;
     }
 
+    // Never inlined: the mod patches it after patching a method that calls it, and an inlined copy
+    // would keep the unpatched body.
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetOverloadAlarmColor(OverloadType type)
     {
         if (binahOverloadUI != null)
