@@ -32,6 +32,8 @@ public static class Program
 
         RunToMeltdown(facility);
 
+        TypedOverloadWorks(facility);
+
         string[] errorFiles = Host.ErrorFiles();
         Console.WriteLine("[Loading] error files under BaseMods: " + (errorFiles.Length == 0 ? "none" : string.Join(", ", errorFiles)));
     }
@@ -61,5 +63,43 @@ public static class Program
         foreach (CreatureModel creature in CreatureManager.instance.GetCreatureList())
             Console.WriteLine($"[Meltdown]   {creature.metadataId} ({creature.metaInfo.creatureKitType}): " + (creature.isOverloaded ? $"overloaded, {creature.overloadType}" : "not overloaded") + (creature.Unit.room.binahOverloadUI != null ? ", Binah alarm" : ""));
         Console.WriteLine($"[Energy] energy 100 -> {EnergyModel.instance.GetEnergy()} after {time:F1} s of drains; 106236's PE boxes: {facility.sky.observeInfo.cubeNum}");
+    }
+
+    public static string DescribeBufs(AgentModel agent)
+    {
+        return agent.GetUnitBufList().Count == 0 ? "no bufs" : string.Join(", ", agent.GetUnitBufList().Select(buf =>
+        {
+            PrimaryStat stat = (buf as UnitStatBuf)?.primaryStat;
+            return buf.GetType().Name + (stat == null ? "" : $" (hp {stat.hp:+0;-0;0}, mental {stat.mental:+0;-0;0}, work {stat.work:+0;-0;0}, battle {stat.battle:+0;-0;0})");
+        }));
+    }
+
+    // Overloads ordinary creatures until one gets a typed ImagSky overload, then works on it.
+    private static void TypedOverloadWorks(Facility facility)
+    {
+        CreatureModel creature = null;
+        for (int tries = 1; creature == null; tries++)
+        {
+            foreach (CreatureModel overloaded in CreatureManager.instance.GetCreatureList())
+                overloaded.isOverloaded = false;
+            CreatureOverloadManager.instance.ActivateOverload(1, OverloadType.DEFAULT, 60f);
+            creature = CreatureManager.instance.GetCreatureList().FirstOrDefault(model => model.isOverloaded && (int)model.overloadType / 100 == 706236);
+            if (creature != null)
+                Console.WriteLine($"[Typed overload] after {tries} default overloads: {creature.metadataId} has type {(int)creature.overloadType}, ProbReductionValue {creature.ProbReductionValue}, alarm {creature.Unit.room.binahOverloadUI.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().color}");
+        }
+        int typ = (int)creature.overloadType % 100;
+        RwbpType matching = (RwbpType)(typ % 4 + 1), other = (RwbpType)((typ + 1) % 4 + 1);
+        Console.WriteLine($"[Typed overload] typ {typ}: {matching} work matches, its RWBP text colour is {UIColorManager.instance.GetRWBPTextColor(matching)}");
+        foreach (var (agent, work) in new[] { (facility.agents[0], matching), (facility.agents[1], other) })
+        {
+            UseSkill skill = new UseSkill(agent, creature, work);
+            skill.OnEnterRoom();
+            Console.WriteLine($"[Typed overload] {agent.name} enters for {work} work: {DescribeBufs(agent)}; success chance {skill.GetWorkSuccessProb()}");
+            skill.FinishWork(CreatureFeelingState.GOOD);
+            Host.FixedUpdate(facility);
+            Console.WriteLine($"[Typed overload] {agent.name} after FinishManage: {DescribeBufs(agent)}");
+        }
+        Host.Run(facility, 180f);
+        Console.WriteLine($"[Typed overload] {facility.agents[0].name} 180 s later: {DescribeBufs(facility.agents[0])}");
     }
 }
