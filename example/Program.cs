@@ -5,6 +5,9 @@ using System;
 using System.IO;
 using System.Linq;
 using HarmonyLib;
+using SyreVik;
+using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -33,6 +36,8 @@ public static class Program
         RunToMeltdown(facility);
 
         TypedOverloadWorks(facility);
+
+        InspirationWorks(facility);
 
         string[] errorFiles = Host.ErrorFiles();
         Console.WriteLine("[Loading] error files under BaseMods: " + (errorFiles.Length == 0 ? "none" : string.Join(", ", errorFiles)));
@@ -101,5 +106,59 @@ public static class Program
         }
         Host.Run(facility, 180f);
         Console.WriteLine($"[Typed overload] {facility.agents[0].name} 180 s later: {DescribeBufs(facility.agents[0])}");
+    }
+
+    private static int GaugeOffset(Facility facility)
+    {
+        Traverse sky = Traverse.Create(facility.skyScript);
+        return sky.Field("slv").GetValue<int[]>()[sky.Field("gauge").GetValue<int>()];
+    }
+
+    private static void Work(Facility facility, AgentModel agent, RwbpType work)
+    {
+        UseSkill skill = new UseSkill(agent, facility.sky, work);
+        skill.OnEnterRoom();
+        float chance = skill.GetWorkSuccessProb(), energy = EnergyModel.instance.GetEnergy();
+        int offset = GaugeOffset(facility);
+        skill.FinishWork(CreatureFeelingState.NORM);
+        Host.FixedUpdate(facility);
+        Console.WriteLine($"[Inspiration] {agent.name}, {work} work on 106236 at success chance {chance}, NORM result: {DescribeBufs(agent)}; energy {energy} -> {EnergyModel.instance.GetEnergy()}, gauge offset {offset} -> {GaugeOffset(facility)}");
+    }
+
+    // One hit on a target, printing what it cost the target and each agent in the passage.
+    private static void Attack(Facility facility, AgentModel attacker, float min, float max, string label)
+    {
+        UnitModel target = new UnitModel("target") { hp = 1000f };
+        float[] hp = facility.agents.Select(agent => agent.hp).ToArray(), mental = facility.agents.Select(agent => agent.mental).ToArray();
+        attacker.Attack(target, new DamageInfo(RwbpType.R, min, max));
+        Console.WriteLine($"[Inspiration] {attacker.name}{label} hits for {min}-{max}: target loses {1000f - target.hp:F1}; " + string.Join("; ", facility.agents.Select((agent, i) =>
+            $"{agent.name} hp {agent.hp - hp[i]:+0.0;-0.0;0}, mental {agent.mental - mental[i]:+0.0;-0.0;0}, inspiration {Traverse.Create(agent.GetUnitBufByType((UnitBufType)5062362)).Field("layer_count").GetValue<double>():F1}")));
+    }
+
+    // Works with 106236, then hits by inspired agents until one turns InspiredAgent2.
+    private static void InspirationWorks(Facility facility)
+    {
+        AgentModel a = facility.agents[0], b = facility.agents[1];
+        Work(facility, a, RwbpType.R);
+        Work(facility, a, RwbpType.W);
+        Work(facility, b, RwbpType.R);
+        Transform icons = a.GetWorkerUnit().bufUI.parent;
+        Console.WriteLine($"[Inspiration] {a.name}'s buf icons: " + string.Join(", ", Enumerable.Range(0, icons.childCount).Select(i => icons.GetChild(i)).Select(icon => $"{icon.gameObject.name} ({icon.GetComponent<Image>().sprite.texture.width}x{icon.GetComponent<Image>().sprite.texture.height}, text {icon.GetChild(0).gameObject.name})")));
+
+        Attack(facility, a, 9f, 18f, "");
+        a.equipment.Add(206236);
+        Attack(facility, a, 9f, 18f, " with equipment 206236");
+        a.equipment.Remove(206236);
+        int hits = 1;
+        for (; !b.HasUnitBuf((UnitBufType)5062361); hits++)
+        {
+            a.Attack(new UnitModel("target"), new DamageInfo(RwbpType.R, 90f, 180f));
+            Host.FixedUpdate(facility);
+        }
+        Host.FixedUpdate(facility);
+        Console.WriteLine($"[Inspiration] after {hits} hits for 90-180, {b.name}'s inspiration passed 222: {DescribeBufs(b)}; {a.name}: {DescribeBufs(a)}");
+        Attack(facility, b, 15f, 30f, " with InspiredAgent2");
+        InspiredAgent1.Modify(a, -1);
+        Console.WriteLine($"[Inspiration] {a.name}'s InspiredAgent1 taken away by Modify(-1): {DescribeBufs(a)}; buf icons left: {icons.childCount} ({icons.GetChild(0).gameObject.name})");
     }
 }
