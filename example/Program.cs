@@ -16,13 +16,15 @@ public static class Program
         string dataPath = Path.Combine(AppContext.BaseDirectory, "Data");
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         Host.LoadMod(dataPath);
-        Console.WriteLine("[Loading] new Harmony_Patch() patched these methods:");
+        Console.WriteLine($"[Loading] new Harmony_Patch() patched {Host.DescribePatches().Count} methods:");
         foreach (string line in Host.DescribePatches())
             Console.WriteLine("  " + line);
 
         UnityEngine.Random.InitState(7);
         Facility facility = Host.BuildFacility();
         Host.StartStage(facility);
+        string[] errorFiles = Host.ErrorFiles();
+        Console.WriteLine("[Loading] error files under BaseMods after loading and stage start: " + (errorFiles.Length == 0 ? "none" : string.Join(", ", errorFiles)));
 
         Console.WriteLine("[Risk] 106236 while its first region is not observed:");
         Console.WriteLine(new RiskDisplays(facility.sky));
@@ -34,13 +36,10 @@ public static class Program
         Console.WriteLine(new RiskDisplays(facility.ordinary));
 
         RunToMeltdown(facility);
-
         TypedOverloadWorks(facility);
-
         InspirationWorks(facility);
-
-        string[] errorFiles = Host.ErrorFiles();
-        Console.WriteLine("[Loading] error files under BaseMods: " + (errorFiles.Length == 0 ? "none" : string.Join(", ", errorFiles)));
+        RoomView(facility);
+        Console.WriteLine("[Files] under BaseMods: " + string.Join(", ", Directory.GetFiles(Host.BaseMods).Select(Path.GetFileName).Order()));
     }
 
     // Runs the stage until the first meltdown, with one outside gauge call on the way.
@@ -160,5 +159,31 @@ public static class Program
         Attack(facility, b, 15f, 30f, " with InspiredAgent2");
         InspiredAgent1.Modify(a, -1);
         Console.WriteLine($"[Inspiration] {a.name}'s InspiredAgent1 taken away by Modify(-1): {DescribeBufs(a)}; buf icons left: {icons.childCount} ({icons.GetChild(0).gameObject.name})");
+    }
+
+    // The sky filter and animation set up at stage start, the missing-art path and SetImagSky.
+    private static void RoomView(Facility facility)
+    {
+        Traverse sky = Traverse.Create(facility.skyScript);
+        IsolateFilter filter = sky.Field("skyFilter").GetValue<IsolateFilter>();
+        Spine.TrackEntry track = facility.sky.Unit.animTarget.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationState.GetCurrent(0);
+        Console.WriteLine($"[Room view] sky filter: sprite index {sky.Field("spriteType").GetValue<int>()}, {filter.renderSprite.rect.width}x{filter.renderSprite.rect.height} (art 200x150 at 1.4x); parent at {filter.transform.parent.localPosition}, filter at {filter.transform.localPosition}; enabled {filter.enabled}, activated {filter.Activated}, animation speed {filter.renderAnim.speed}");
+        Console.WriteLine($"[Room view] Spine track 0 plays \"{track.animationName}\", loop {track.loop}");
+        for (int i = 0; i < 5; i++)
+        {
+            Host.Run(facility, 4f);
+            Console.WriteLine($"[Room view] {sky.Field("elapsedTime").GetValue<double>():F1} s: sky alpha {filter.renderColor.a:F2}");
+        }
+        Console.WriteLine($"[Room view] missing art: GetCustomSprite(\"Sky_InRoom_2\") = {Harmony_Patch.GetCustomSprite("Sky_InRoom_2")?.ToString() ?? "null"}; error file {File.Exists(Path.Combine(Host.BaseMods, "HMIISCSSky_InRoom_2Loaderror.txt"))}");
+
+        IsolateRoom room = facility.sky.Unit.room;
+        room.SetImagSky();
+        Transform parent = room.overloadUI.transform;
+        ImagSkyOverloadUI ui = parent.GetChild(parent.childCount - 1).GetComponent<ImagSkyOverloadUI>();
+        Console.WriteLine($"[SetImagSky] {ui.alarms.Count} alarms beside the room's own; activated {ui.isActivated}, alarm shown {ui.alarms[0].gameObject.activeSelf}, timer shown {ui.timerBar.gameObject.activeSelf}");
+        ui.overloadType = (OverloadType)70623606;
+        ui.SetActive(true);
+        ui.SetTimer(15f, 60f);
+        Console.WriteLine($"[SetImagSky] SetActive(true) for type 70623606: alarm shown {ui.alarms[0].gameObject.activeSelf} in {ui.alarms[0].color}; SetTimer(15, 60): bar {ui.timerBar.fillAmount}, text \"{ui.timerText.text}\"");
     }
 }
