@@ -69,7 +69,7 @@ public static class Program
         Console.WriteLine($"[Energy] energy 100 -> {EnergyModel.instance.GetEnergy()} after {time:F1} s of drains; 106236's PE boxes: {facility.sky.observeInfo.cubeNum}");
     }
 
-    public static string DescribeBufs(AgentModel agent)
+    private static string DescribeBufs(AgentModel agent)
     {
         return agent.GetUnitBufList().Count == 0 ? "no bufs" : string.Join(", ", agent.GetUnitBufList().Select(buf =>
         {
@@ -84,12 +84,13 @@ public static class Program
         CreatureModel creature = null;
         for (int tries = 1; creature == null; tries++)
         {
+            // The host clears the last overload, as a work on it would.
             foreach (CreatureModel overloaded in CreatureManager.instance.GetCreatureList())
                 overloaded.isOverloaded = false;
             CreatureOverloadManager.instance.ActivateOverload(1, OverloadType.DEFAULT, 60f);
             creature = CreatureManager.instance.GetCreatureList().FirstOrDefault(model => model.isOverloaded && (int)model.overloadType / 100 == 706236);
             if (creature != null)
-                Console.WriteLine($"[Typed overload] after {tries} default overloads: {creature.metadataId} has type {(int)creature.overloadType}, ProbReductionValue {creature.ProbReductionValue}, alarm {creature.Unit.room.binahOverloadUI.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>().color}");
+                Console.WriteLine($"[Typed overload] after {tries} default overloads: {creature.metadataId} has type {(int)creature.overloadType}, ProbReductionValue {creature.ProbReductionValue}, alarm {creature.Unit.room.binahOverloadUI.transform.GetChild(0).GetComponent<Image>().color}");
         }
         int typ = (int)creature.overloadType % 100;
         RwbpType matching = (RwbpType)(typ % 4 + 1), other = (RwbpType)((typ + 1) % 4 + 1);

@@ -9,8 +9,8 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum OverloadType { DEFAULT, BOSS_A, BOSS_B, BOSS_C, BOSS_D }
-public enum CreatureKitEnum { DEFAULT, ONESHOT, EQUIP, CHANNEL }
+public enum OverloadType { DEFAULT, BOSS_A, BOSS_B, BOSS_C }
+public enum CreatureKitEnum { DEFAULT, EQUIP }
 public enum CreatureFeelingState { GOOD, NORM, BAD }
 public enum SefiraEnum { MALKUT }
 
@@ -257,8 +257,7 @@ public class UIColorManager
 
 public static class Prefab
 {
-    // Every prefab the mod loads is an alarm frame: a GameObject whose children hold the alarm
-    // Images.
+    // Every prefab is an alarm frame: a GameObject whose children hold the alarm Images.
     public static GameObject LoadPrefab(string name)
     {
         GameObject prefab = new GameObject(name);
