@@ -2,6 +2,7 @@
  * Starts the host's part and prints what each of the mod's jobs did.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using HarmonyLib;
@@ -16,8 +17,9 @@ public static class Program
         string dataPath = Path.Combine(AppContext.BaseDirectory, "Data");
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         Host.LoadMod(dataPath);
-        Console.WriteLine($"[Loading] new Harmony_Patch() patched {Host.DescribePatches().Count} methods:");
-        foreach (string line in Host.DescribePatches())
+        List<string> patches = Host.DescribePatches();
+        Console.WriteLine($"[Loading] new Harmony_Patch() patched {patches.Count} methods:");
+        foreach (string line in patches)
             Console.WriteLine("  " + line);
 
         UnityEngine.Random.InitState(7);
