@@ -177,7 +177,7 @@ public static class Program
             Host.Run(facility, 4f);
             Console.WriteLine($"[Room view] {sky.Field("elapsedTime").GetValue<double>():F1} s: sky alpha {filter.renderColor.a:F2}");
         }
-        Console.WriteLine($"[Room view] missing art: GetCustomSprite(\"Sky_InRoom_2\") = {Harmony_Patch.GetCustomSprite("Sky_InRoom_2")?.ToString() ?? "null"}; error file {File.Exists(Path.Combine(Host.BaseMods, "HMIISCSSky_InRoom_2Loaderror.txt"))}");
+        Console.WriteLine($"[Room view] missing art: GetCustomSprite(\"NoSuchArt\") = {Harmony_Patch.GetCustomSprite("NoSuchArt")?.ToString() ?? "null"}; error file {File.Exists(Path.Combine(Host.BaseMods, "HMIISCSNoSuchArtLoaderror.txt"))}");
 
         IsolateRoom room = facility.sky.Unit.room;
         room.SetImagSky();

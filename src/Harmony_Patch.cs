@@ -46,9 +46,9 @@ namespace SyreVik
             try
             {
                 instance.Patch(typeof(CreatureOverloadManager).GetMethod("AddOverloadGague", AccessTools.all), prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("AddOverloadGauge_Pre")));
-                instance.Patch(typeof(CreatureOverloadManager).GetMethod("ActivateOverload"), transpiler: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Trans")));
+                instance.Patch(AccessTools.Method(typeof(CreatureOverloadManager), "ActivateOverload", new Type[] { typeof(int), typeof(OverloadType), typeof(float), typeof(bool), typeof(bool), typeof(bool), typeof(long[]) }), transpiler: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Trans")));
                 if (!transSucc) {
-                    instance.Patch(typeof(CreatureOverloadManager).GetMethod("ActivateOverload"), prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Pre")));
+                    instance.Patch(AccessTools.Method(typeof(CreatureOverloadManager), "ActivateOverload", new Type[] { typeof(int), typeof(OverloadType), typeof(float), typeof(bool), typeof(bool), typeof(bool), typeof(long[]) }), prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Pre")));
                     File.WriteAllText(Application.dataPath + "/BaseMods/ZALVEBEXImSHPKMPerror.txt", "F**k");
                 }
                 else {
@@ -101,6 +101,7 @@ namespace SyreVik
                 if (Math.Abs(amp - 1.0) >= 1e-5)
                 {
                     var tex2d = ResizeTexture(texture2d, (int)(texture2d.width * amp), (int)(texture2d.height * amp));
+                    UnityEngine.Object.Destroy(texture2d);
                     return Sprite.Create(tex2d, new Rect(0f, 0f, (float)tex2d.width, (float)tex2d.height), new Vector2(0.5f, 0.5f));
                 }
                 else
@@ -473,7 +474,7 @@ namespace SyreVik
                     {
                         foreach (CodeInstruction i in fndt)
                         {
-                            yield return CheckLoadNumber(i, 100024) ? new CodeInstruction(i.opcode, 106236) : i;
+                            yield return new CodeInstruction(i.opcode, CheckLoadNumber(i, 100024) ? (i.opcode == OpCodes.Ldc_I8 ? (object)106236L : 106236) : i.operand);
                         }
                     }
                 }

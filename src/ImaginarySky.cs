@@ -57,7 +57,7 @@ namespace SyreVik
         private int[] slv;
 
         /// <summary>
-        /// Each of the first four characters names one room sprite in RoomSpriteInit.
+        /// Each character names one room sprite in RoomSpriteInit.
         /// </summary>
         private const string ids = "61932";
         private Sprite[] sprites = new Sprite[5];
@@ -185,9 +185,8 @@ namespace SyreVik
         {
             base.RoomSpriteInit();
 
-            // Only indices 0 to 3 are loaded here.
             sprites = new Sprite[5];
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < 5; ++i)
                 sprites[i] = Harmony_Patch.GetCustomSprite($"Sky_InRoom_{ids[i]}", 1.4);
 
             // The new filter is built from the room's state filter and drives the sky display and

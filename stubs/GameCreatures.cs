@@ -163,7 +163,7 @@ public class CreatureOverloadManager
     // the mod patches it after patching a method that calls it, and an inlined copy would keep the
     // unpatched body.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void ActivateOverload()
+    public void ActivateOverload()
     {
         qliphothOverloadLevel++;
         qliphothOverloadGauge = 0;

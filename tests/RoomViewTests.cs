@@ -59,9 +59,9 @@ public class RoomViewTests
     {
         TestHost.StartStage();
 
-        Assert.Null(Harmony_Patch.GetCustomSprite("Sky_InRoom_2"));
-        string errorFile = Path.Combine(Host.BaseMods, "HMIISCSSky_InRoom_2Loaderror.txt");
-        Assert.Contains("Sky_InRoom_2.png", File.ReadAllText(errorFile));
+        Assert.Null(Harmony_Patch.GetCustomSprite("NoSuchArt"));
+        string errorFile = Path.Combine(Host.BaseMods, "HMIISCSNoSuchArtLoaderror.txt");
+        Assert.Contains("NoSuchArt.png", File.ReadAllText(errorFile));
         // The other tests find no error file in the run's shared BaseMods.
         File.Delete(errorFile);
     }
