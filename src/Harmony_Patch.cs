@@ -35,7 +35,7 @@ namespace SyreVik
                 instance.Patch(typeof(CreatureInfo.CreatureInfoCodex).GetMethod("OnOeverlayEnter", AccessTools.all), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("OnOeverlayEnter_Post")));
                 instance.Patch(typeof(CreatureInfo.CreatureInfoCodexSlot).GetMethod("Init", AccessTools.all), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("CreatureInfoCodexSlot_Init_Post")));
                 instance.Patch(AccessTools.Method(typeof(CreatureInfo.CreatureInfoStatRoot), "Initialize", new Type[0]), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("CreatureInfoStatRoot_Initialize_0_Post")));
-                instance.Patch(AccessTools.Method(typeof(CreatureInfo.CreatureInfoStatRoot), "Initialize", new System.Type[] { typeof(CreatureModel) }), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("CreatureInfoStatRoot_Initialize_1_Post")));
+                instance.Patch(AccessTools.Method(typeof(CreatureInfo.CreatureInfoStatRoot), "Initialize", new Type[] { typeof(CreatureModel) }), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("CreatureInfoStatRoot_Initialize_1_Post")));
                 instance.Patch(typeof(CommandWindow.WorkAllocateRegion).GetMethod("OnObserved", AccessTools.all), postfix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("OnObserved_Post")));
             }
             catch (Exception e)
@@ -102,10 +102,10 @@ namespace SyreVik
                 {
                     var tex2d = ResizeTexture(texture2d, (int)(texture2d.width * amp), (int)(texture2d.height * amp));
                     UnityEngine.Object.Destroy(texture2d);
-                    return Sprite.Create(tex2d, new Rect(0f, 0f, (float)tex2d.width, (float)tex2d.height), new Vector2(0.5f, 0.5f));
+                    return Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f));
                 }
                 else
-                    return spritesDict[name] = Sprite.Create(texture2d, new Rect(0f, 0f, (float)texture2d.width, (float)texture2d.height), new Vector2(0.5f, 0.5f));
+                    return spritesDict[name] = Sprite.Create(texture2d, new Rect(0f, 0f, texture2d.width, texture2d.height), new Vector2(0.5f, 0.5f));
             }
             catch (Exception e)
             {
@@ -135,7 +135,7 @@ namespace SyreVik
                 string path = Path.GetDirectoryName(Uri.UnescapeDataString(new UriBuilder(Assembly.GetExecutingAssembly().CodeBase).Path)) + "/CustomEffect/" + filename + ".png";
                 var texture2d = new Texture2D(1, 1);
                 ImageConversion.LoadImage(texture2d, File.ReadAllBytes(path));
-                bufRenderer.Render.sprite = Sprite.Create(texture2d, new Rect(0f, 0f, (float)texture2d.width, (float)texture2d.height), new Vector2(0.5f, 0.5f));
+                bufRenderer.Render.sprite = Sprite.Create(texture2d, new Rect(0f, 0f, texture2d.width, texture2d.height), new Vector2(0.5f, 0.5f));
                 bufRenderer.Render.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
                 output.render = bufRenderer;
                 if (hasText)
@@ -277,7 +277,7 @@ namespace SyreVik
         {
             if ((int)type / 100 != 706236) return true;
             int typ = (int)type % 100;
-            if(typ < 12 && (UnityEngine.Object)__instance.binahOverloadUI != (UnityEngine.Object)null)
+            if(typ < 12 && __instance.binahOverloadUI != null)
                 __instance.binahOverloadUI.SetColor(UIColorManager.instance.GetRWBPTextColor((RwbpType)(typ % 4 + 1)));
             return false;
         }
@@ -332,7 +332,7 @@ namespace SyreVik
         {
             try
             {
-                if (!(bool)__instance.TargetUnit) return true;
+                if (!__instance.TargetUnit) return true;
                 var model = __instance.TargetUnit.model;
                 if (!model.isOverloaded) return true;
                 if ((int)model.overloadType / 100 != 706236) return true;
@@ -431,7 +431,7 @@ namespace SyreVik
         }
         public static bool CheckLoadNumber(CodeInstruction c, int v)
         {
-            return (c.opcode == OpCodes.Ldc_I4 && (int)c.operand == v) || (c.opcode == OpCodes.Ldc_I8 && (long)c.operand == (long)v);
+            return (c.opcode == OpCodes.Ldc_I4 && (int)c.operand == v) || (c.opcode == OpCodes.Ldc_I8 && (long)c.operand == v);
         }
         public static IEnumerable<CodeInstruction> ActivateOverload_1_Trans(IEnumerable<CodeInstruction> instructions)
         {
@@ -487,7 +487,7 @@ namespace SyreVik
             {
 				int actualCount = count;
 				if (MissionManager.instance.ExistsFinishedBossMission(SefiraEnum.MALKUT))
-					actualCount += (int)Mathf.Max(1f, ((float)actualCount) * 0.25f + 0.5f);
+					actualCount += (int)Mathf.Max(1f, actualCount * 0.25f + 0.5f);
                 if (actualCount > 0)
                     actualCount = Math.Max(1, (int)(Math.Pow(actualCount, 1.5) / 5.0));
                 __instance.observeInfo.cubeNum += actualCount;

@@ -108,7 +108,7 @@ namespace SyreVik
             // The result drops as lv rises. At lv 0 it is 7 + 60/2 = 37 s, at lv 10 about 7 + 2.1
             // = 9.1 s, and at lv 15 about 2 + 0.4 = 2.4 s. A negative lv such as -3 lengthens it
             // to about 50.7 s.
-            return Math.Max(2, Math.Min(7, (17 - lv))) + 180 / 3d / (1 + Math.Exp(((double)lv) * 0.33));
+            return Math.Max(2, Math.Min(7, (17 - lv))) + 180 / 3d / (1 + Math.Exp(lv * 0.33));
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace SyreVik
         public override void OnViewInit(CreatureUnit unit)
         {
             base.OnViewInit(unit);
-            ((unit.animTarget as ImagSkyEmptyRoomAnim)).SetScript();
+            (unit.animTarget as ImagSkyEmptyRoomAnim).SetScript();
         }
 
         public override void OnStageStart()
@@ -292,7 +292,7 @@ namespace SyreVik
             tmp.transform.localPosition = alarms.localPosition;
             tmp.transform.localScale = alarms.localScale;
             tmp.transform.localRotation = alarms.localRotation;
-            ((RectTransform)tmp.GetComponent<RectTransform>()).anchoredPosition = alarms.GetComponent<RectTransform>().anchoredPosition;
+            tmp.GetComponent<RectTransform>().anchoredPosition = alarms.GetComponent<RectTransform>().anchoredPosition;
             // The new component reuses the room's own timer bar and text instead of making new
             // ones.
             skui.timerBar = room.overloadUI.timerBar;
