@@ -123,7 +123,7 @@ namespace SyreVik
                 if (bufRenderer == null)
                 {
                     bufRenderer = obj.AddComponent<BufRenderer>();
-                    Image image = bufRenderer.Render = bufRenderer.gameObject.AddComponent<Image>();
+                    bufRenderer.Render = bufRenderer.gameObject.AddComponent<Image>();
                 }
                 else
                     bufRenderer.Render = bufRenderer.GetComponent<Image>();
@@ -156,7 +156,7 @@ namespace SyreVik
             bufCounter.transform.localScale = Vector3.one;
             bufCounter.transform.localRotation = Quaternion.identity;
             var text = bufCounter.AddComponent<UnityEngine.UI.Text>();
-            var fontLoadScript = bufCounter.AddComponent<FontLoadScript>();
+            bufCounter.AddComponent<FontLoadScript>();
             text.color = Color.white;
             text.alignment = TextAnchor.LowerRight;
             text.fontSize = 40;
@@ -203,11 +203,9 @@ namespace SyreVik
         public static void CreatureInfoCodexSlot_Init_Post(CreatureInfo.CreatureInfoCodexSlot __instance, CreatureTypeInfo typeInfo)
         {
             if (typeInfo == null || typeInfo.id != 106236) return;
-            Image frame = __instance.Frame;
-            Image titleFrame = __instance.TitleFrame;
             Color color = new Color(0.75f, 0.75f, 0.75f);
-            titleFrame.color = color;
-            frame.color = color;
+            __instance.TitleFrame.color = color;
+            __instance.Frame.color = color;
         }
         public static void OnObserved_Post(CommandWindow.WorkAllocateRegion __instance, CreatureModel creature)
         {
@@ -436,13 +434,12 @@ namespace SyreVik
         public static IEnumerable<CodeInstruction> ActivateOverload_1_Trans(IEnumerable<CodeInstruction> instructions)
         {
             var arr = instructions.ToArray();
-            int l=arr.Count();
             int p=-1;
             for (int i = 1; i <= 7; i++)
                 tmp[i] = Math.Max(0, i - 4);
             tmp[8] = 0;
             var fndt = new List<CodeInstruction>();
-            for (int i = 1, j = 0; i <= l; i++)
+            for (int i = 1, j = 0; i <= arr.Length; i++)
             {
                 if (arr[i-1].opcode == OpCodes.Conv_I8) continue;
                 while (j > 0 && !CheckILCode(arr[i - 1].opcode, j + 1))
@@ -452,9 +449,7 @@ namespace SyreVik
                 if (j == 8 && (CheckLoadNumber(arr[i-2], 100024) || CheckLoadNumber(arr[i-3], 100024) && arr[i-2].opcode==OpCodes.Conv_I8))
                 {
                     transSucc = true;
-                    bool bol = arr[i-2].opcode == OpCodes.Conv_I8;
-                    int fndtb = i - (bol ? 5 : 4);
-                    for (int it = fndtb; it < i; it++)
+                    for (int it = i - (arr[i-2].opcode == OpCodes.Conv_I8 ? 5 : 4); it < i; it++)
                         fndt.Add(arr[it]);
                     p = i-1;
                 }
