@@ -152,7 +152,7 @@ public static class Program
         Attack(facility, a, 9f, 18f, " with equipment 206236");
         a.equipment.Remove(206236);
         int hits = 1;
-        for (; !b.HasUnitBuf((UnitBufType)5062361); hits++)
+        for (; !b.HasUnitBuf(InspiredAgent2.ty); hits++)
         {
             a.Attack(new UnitModel("target"), new DamageInfo(RwbpType.R, 90f, 180f));
             Host.FixedUpdate(facility);

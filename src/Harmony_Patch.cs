@@ -264,7 +264,7 @@ namespace SyreVik
         }
         public static void FinishManage_Pre(AgentModel __instance)
         {
-            var justGuBuf = __instance.GetUnitBufByType((UnitBufType)5062364);
+            var justGuBuf = __instance.GetUnitBufByType(ImagSkyTempBuf.ty);
             if (justGuBuf != null)
             {
                 ImagSkyOverloadBuf.Modify(__instance, ((ImagSkyTempBuf)justGuBuf).typ);

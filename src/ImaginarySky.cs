@@ -237,8 +237,8 @@ namespace SyreVik
         public override void OnEnterRoom(UseSkill skill)
         {
             var agt = skill.agent;
-            if (agt.HasUnitBuf((UnitBufType)5062360)) bonusProb = 10;
-            else if (agt.HasUnitBuf((UnitBufType)5062361)) bonusProb = 5;
+            if (agt.HasUnitBuf(InspiredAgent1.ty)) bonusProb = 10;
+            else if (agt.HasUnitBuf(InspiredAgent2.ty)) bonusProb = 5;
             else bonusProb = -10;
         }
 
