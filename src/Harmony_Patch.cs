@@ -16,14 +16,14 @@ namespace SyreVik
     {
         public static ImaginarySky skyInstance = null;
         public static bool readyGauge = false;
-        static int[] tmp = new int[1005];
+        static int[] fallback = new int[1005];
         static bool transSucc = false;
         
         public Harmony_Patch()
         {
             skyInstance = null;
             readyGauge = true;
-            tmp = new int[1005];
+            fallback = new int[1005];
             transSucc = false;
             spritesDict = new Dictionary<string, Sprite>();
             HarmonyInstance instance = HarmonyInstance.Create("ZALVEBEX.ImagineS.MOD");
@@ -264,11 +264,11 @@ namespace SyreVik
         }
         public static void FinishManage_Pre(AgentModel __instance)
         {
-            var justGuBuf = __instance.GetUnitBufByType(ImagSkyTempBuf.ty);
-            if (justGuBuf != null)
+            var tempBuf = __instance.GetUnitBufByType(ImagSkyTempBuf.ty);
+            if (tempBuf != null)
             {
-                ImagSkyOverloadBuf.Modify(__instance, ((ImagSkyTempBuf)justGuBuf).typ);
-                justGuBuf.Destroy();
+                ImagSkyOverloadBuf.Modify(__instance, ((ImagSkyTempBuf)tempBuf).typ);
+                tempBuf.Destroy();
             }
         }
         public static bool SetOverloadAlarmColor_Pre(IsolateRoom __instance, OverloadType type)
@@ -436,21 +436,21 @@ namespace SyreVik
             var arr = instructions.ToArray();
             int p=-1;
             for (int i = 1; i <= 7; i++)
-                tmp[i] = Math.Max(0, i - 4);
-            tmp[8] = 0;
-            var fndt = new List<CodeInstruction>();
+                fallback[i] = Math.Max(0, i - 4);
+            fallback[8] = 0;
+            var matchedCheck = new List<CodeInstruction>();
             for (int i = 1, j = 0; i <= arr.Length; i++)
             {
                 if (arr[i-1].opcode == OpCodes.Conv_I8) continue;
                 while (j > 0 && !CheckILCode(arr[i - 1].opcode, j + 1))
-                    j = tmp[j];
+                    j = fallback[j];
                 while (CheckILCode(arr[i - 1].opcode, j + 1))
                     j++;
                 if (j == 8 && (CheckLoadNumber(arr[i-2], 100024) || CheckLoadNumber(arr[i-3], 100024) && arr[i-2].opcode==OpCodes.Conv_I8))
                 {
                     transSucc = true;
                     for (int it = i - (arr[i-2].opcode == OpCodes.Conv_I8 ? 5 : 4); it < i; it++)
-                        fndt.Add(arr[it]);
+                        matchedCheck.Add(arr[it]);
                     p = i-1;
                 }
             }
@@ -467,7 +467,7 @@ namespace SyreVik
                     yield return inst;
                     if (++index == p)
                     {
-                        foreach (CodeInstruction i in fndt)
+                        foreach (CodeInstruction i in matchedCheck)
                         {
                             yield return new CodeInstruction(i.opcode, CheckLoadNumber(i, 100024) ? (i.opcode == OpCodes.Ldc_I8 ? (object)106236L : 106236) : i.operand);
                         }

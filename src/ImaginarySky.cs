@@ -284,26 +284,26 @@ namespace SyreVik
         /// </summary>
         public static void SetImagSky(this IsolateRoom room)
         {
-            GameObject tmp = Prefab.LoadPrefab("UIComponent/BinahOverloadAlarm");
-            ImagSkyOverloadUI skui = tmp.AddComponent<ImagSkyOverloadUI>();
+            GameObject skyAlarm = Prefab.LoadPrefab("UIComponent/BinahOverloadAlarm");
+            ImagSkyOverloadUI skui = skyAlarm.AddComponent<ImagSkyOverloadUI>();
 
             Transform alarms = room.overloadUI.alarms[0].transform.parent;
-            tmp.transform.SetParent(alarms.parent);
-            tmp.transform.localPosition = alarms.localPosition;
-            tmp.transform.localScale = alarms.localScale;
-            tmp.transform.localRotation = alarms.localRotation;
-            tmp.GetComponent<RectTransform>().anchoredPosition = alarms.GetComponent<RectTransform>().anchoredPosition;
+            skyAlarm.transform.SetParent(alarms.parent);
+            skyAlarm.transform.localPosition = alarms.localPosition;
+            skyAlarm.transform.localScale = alarms.localScale;
+            skyAlarm.transform.localRotation = alarms.localRotation;
+            skyAlarm.GetComponent<RectTransform>().anchoredPosition = alarms.GetComponent<RectTransform>().anchoredPosition;
             // The new component reuses the room's own timer bar and text instead of making new
             // ones.
             skui.timerBar = room.overloadUI.timerBar;
             skui.timerText = room.overloadUI.timerText; // 置き換え
             skui.originPositionY = room.overloadUI.OriginPositionY;
 
-            int size = tmp.transform.childCount;
+            int size = skyAlarm.transform.childCount;
             // Every direct child with an Image becomes one alarm light, in child order.
             for (int i = 0; i < size; i++)
             {
-                Transform tf = tmp.transform.GetChild(i);
+                Transform tf = skyAlarm.transform.GetChild(i);
                 Image img = tf.GetComponent<Image>();
                 if (img != null) skui.alarms.Add(img);
             }
@@ -414,14 +414,14 @@ namespace SyreVik
             // Agents that do not have equipment 206236 spread the side effects below.
             if (!actor.HasEquipment(206236))
             {
-                var ar = actor.GetMovableNode();
+                var node = actor.GetMovableNode();
                 PassageObjectModel pom;
-                if (ar != null && (pom = ar.currentPassage) != null)
+                if (node != null && (pom = node.currentPassage) != null)
                 {
                     // Each agent returned for the actor's node takes P damage within the roll
                     // range, recovers three times that amount as mental, and adds the same amount
                     // to AgentInspirationCount unless it already has InspiredAgent2.
-                    MovableObjectNode[] nds = pom.GetEnteredTargets(ar);
+                    MovableObjectNode[] nds = pom.GetEnteredTargets(node);
                     foreach(var t in nds)
                     {
                         var agt = t.GetUnit() as AgentModel;
@@ -502,11 +502,11 @@ namespace SyreVik
             // stays unchanged.
             float low = dmg.min * (2f / 15f);
             float up = dmg.max * (2f / 15f);
-            var ar = actor.GetMovableNode();
+            var node = actor.GetMovableNode();
             PassageObjectModel pom;
-            if (ar != null && (pom = ar.currentPassage) != null)
+            if (node != null && (pom = node.currentPassage) != null)
             {
-                MovableObjectNode[] nds = pom.GetEnteredTargets(ar);
+                MovableObjectNode[] nds = pom.GetEnteredTargets(node);
                 foreach (var t in nds)
                 {
                     var agt = t.GetUnit() as AgentModel;
