@@ -1,5 +1,5 @@
 /*
- * Starts the host's part and prints what each of the mod's jobs did.
+ * Starts the host's part and prints what each of the mod's features did.
  */
 using System;
 using System.Collections.Generic;
