@@ -46,9 +46,10 @@ namespace SyreVik
             try
             {
                 instance.Patch(typeof(CreatureOverloadManager).GetMethod("AddOverloadGague", AccessTools.all), prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("AddOverloadGauge_Pre")));
-                instance.Patch(AccessTools.Method(typeof(CreatureOverloadManager), "ActivateOverload", new Type[] { typeof(int), typeof(OverloadType), typeof(float), typeof(bool), typeof(bool), typeof(bool), typeof(long[]) }), transpiler: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Trans")));
+                MethodInfo activateOverload_1 = AccessTools.Method(typeof(CreatureOverloadManager), "ActivateOverload", new Type[] { typeof(int), typeof(OverloadType), typeof(float), typeof(bool), typeof(bool), typeof(bool), typeof(long[]) });
+                instance.Patch(activateOverload_1, transpiler: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Trans")));
                 if (!transSucc) {
-                    instance.Patch(AccessTools.Method(typeof(CreatureOverloadManager), "ActivateOverload", new Type[] { typeof(int), typeof(OverloadType), typeof(float), typeof(bool), typeof(bool), typeof(bool), typeof(long[]) }), prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Pre")));
+                    instance.Patch(activateOverload_1, prefix: new HarmonyMethod(typeof(Harmony_Patch).GetMethod("ActivateOverload_1_Pre")));
                     File.WriteAllText(Application.dataPath + "/BaseMods/ZALVEBEXImSHPKMPerror.txt", "F**k");
                 }
                 else {
